@@ -841,6 +841,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                         curSaveUnit = null;
                         curSaveUnit = arrHidSettingUnit[pr].Split('_');
 
+                        isDefault = "0";
                         for (Int32 pc = 0; pc < arrSaveUnitPO.Length; pc++)
                         {
                             if (fDefPO != "")
@@ -870,6 +871,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                             }
                         }
 
+                        isDefault = "0";
                         for (Int32 pc = 0; pc < arrSaveUnitStockCount.Length; pc++)
                         {
                             if (fDefStockCount != "")
@@ -899,6 +901,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                             }
                         }
 
+                        isDefault = "0";
                         for (Int32 pc = 0; pc < arrSaveUnitReceive.Length; pc++)
                         {
                             if (fDefReceive != "")
@@ -928,6 +931,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                             }
                         }
 
+                        isDefault = "0";
                         for (Int32 pc = 0; pc < arrSaveUnitTransfer.Length; pc++)
                         {
                             if (fDefTransfer != "")
@@ -957,6 +961,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                             }
                         }
 
+                        isDefault = "0";
                         for (Int32 pc = 0; pc < arrSaveUnitRequest.Length; pc++)
                         {
                             if (fDefRequest != "")
@@ -986,6 +991,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                             }
                         }
 
+                        isDefault = "0";
                         for (Int32 pc = 0; pc < arrSaveUnitAdjust.Length; pc++)
                         {
                             if (fDefAdjust != "")
@@ -1015,6 +1021,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                             }
                         }
 
+                        isDefault = "0";
                         for (Int32 pc = 0; pc < arrSaveUnitPrefinish.Length; pc++)
                         {
                             if (fDefPrefinish != "")
@@ -1449,6 +1456,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                     curSaveUnit = null;
                     curSaveUnit = arrHidSettingUnit[pr].Split('_');
 
+                    isDefault = "0";
                     for (Int32 pc = 0; pc < arrSaveUnitPO.Length; pc++)
                     {
                         if (fDefPO != "")
@@ -1478,6 +1486,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                         }
                     }
 
+                    isDefault = "0";
                     for (Int32 pc = 0; pc < arrSaveUnitStockCount.Length; pc++)
                     {
                         if (fDefStockCount != "")
@@ -1507,6 +1516,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                         }
                     }
 
+                    isDefault = "0";
                     for (Int32 pc = 0; pc < arrSaveUnitReceive.Length; pc++)
                     {
                         if (fDefReceive != "")
@@ -1536,6 +1546,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                         }
                     }
 
+                    isDefault = "0";
                     for (Int32 pc = 0; pc < arrSaveUnitTransfer.Length; pc++)
                     {
                         if (fDefTransfer != "")
@@ -1565,6 +1576,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                         }
                     }
 
+                    isDefault = "0";
                     for (Int32 pc = 0; pc < arrSaveUnitRequest.Length; pc++)
                     {
                         if (fDefRequest != "")
@@ -1594,6 +1606,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                         }
                     }
 
+                    isDefault = "0";
                     for (Int32 pc = 0; pc < arrSaveUnitAdjust.Length; pc++)
                     {
                         if (fDefAdjust != "")
@@ -1623,6 +1636,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                         }
                     }
 
+                    isDefault = "0";
                     for (Int32 pc = 0; pc < arrSaveUnitPrefinish.Length; pc++)
                     {
                         if (fDefPrefinish != "")
