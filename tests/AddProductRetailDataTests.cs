@@ -112,6 +112,7 @@ public class AddProductRetailDataTests
     {
         Page edit = AddAndOpen(Site.NewCode());
         String[] units = UnitIds(edit);
+        Assert.Equal(3, units.Length);
         String[] small = units[0].Split('_');
         String[] large = units[2].Split('_');
         Site.Scalar("INSERT INTO materialdocumenttypeunitsetting(SettingGroupID,DocumentTypeID,MaterialID,UnitSmallID,SelectUnitLargeID,IsDefault,IsLockPrice)" +
@@ -122,7 +123,6 @@ public class AddProductRetailDataTests
 
         edit = site.Get(edit.Url);
 
-        Assert.Equal(3, units.Length);
         Assert.Equal(6m.ToString(format), edit.Value("txtUnitLargeRatio1"));
         Assert.Equal(24m.ToString(format), edit.Value("txtUnitLargeRatio2"));
         Assert.Equal(units[2], edit.Value("chkReceive"));
