@@ -552,7 +552,7 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     for (Int32 dtRow = 0; dtRow < dt.Rows.Count; dtRow++)
                     {
-                        isEmpty = "chkUnitLarge = " + dt.Rows[dtRow]["UnitSmallID"].ToString();
+                        isEmpty = "chkUnitLarge = " + dt.Rows[0]["chkUnitLarge"].ToString();
                         dr = dt.Select(isEmpty);
                         if (dr.GetUpperBound(0) >= 0)
                         {
@@ -563,7 +563,7 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                             sql += "\r\n UPDATE unitratio SET MaterialUnitRatioCode = '" + fUnitSmallBarcode + "'";
                             sql += "\r\n WHERE UnitID = " + dr[0]["UnitID"].ToString();
-                            sql += "\r\n AND UnitLargeID = " + dr[0]["UnitSmallID"].ToString();
+                            sql += "\r\n AND UnitLargeID = " + dr[0]["UnitLargeID"].ToString();
                             sql += "\r\n AND UnitSmallID = " + dr[0]["UnitSmallID"].ToString() + ";";
                             break;
                         }

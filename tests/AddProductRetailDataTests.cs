@@ -135,10 +135,11 @@ public class AddProductRetailDataTests
     [Fact]
     public void SavingEditChangesProductAddsUnitAndStoresUnitSettings()
     {
+        AddProduct(Site.NewCode(), Site.NewCode());
         Page edit = AddAndOpen(Site.NewCode());
         String[] units = UnitIds(edit);
 
-        Page saved = site.Post(edit, Form("btnSave", "x", "txtProductName", "ส้มคั้น", "txtProductPrice", "1,030.5",
+        Page saved = site.Post(edit, Form("btnSave", "x", "txtProductName", "ส้มคั้น", "txtProductPrice", "1,030.5", "txtUnitSmallBarcode", "8850002-01",
             "txtUnitLargeRatio1", "12", "txtUnitLarge3", "พาเลท", "txtUnitLargeRatio3", "1,000",
             "chkPO", units[0] + "|" + units[1], "defPO", units[1], "chkStockCount", units[1]));
 
@@ -147,6 +148,7 @@ public class AddProductRetailDataTests
         edit = site.Get(edit.Url);
         Assert.Equal("ส้มคั้น", edit.Value("txtProductName"));
         Assert.Equal("1,030.5000", edit.Value("txtProductPrice"));
+        Assert.Equal("8850002-01", edit.Value("txtUnitSmallBarcode"));
         Assert.Equal("12.00", edit.Value("txtUnitLargeRatio1"));
         Assert.Equal("พาเลท", edit.Value("txtUnitLarge3"));
         Assert.Equal("1,000.00", edit.Value("txtUnitLargeRatio3"));
