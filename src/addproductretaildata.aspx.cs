@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
+using System.Web;
 using MySql.Data.MySqlClient;
 using POSMySQL.POSControl;
 using System.Web.UI;
@@ -161,7 +162,10 @@ public partial class addProductRetailData : System.Web.UI.Page
             }
             groupId += dtGroup.Rows[i]["ProductGroupID"].ToString();
         }
-        createDDListProductDept(dtGroup.Rows[0]["ProductGroupID"].ToString());
+        if (dtGroup.Rows.Count > 0)
+        {
+            createDDListProductDept(dtGroup.Rows[0]["ProductGroupID"].ToString());
+        }
     }
 
     protected void createDDListProductDept(String groupId)
@@ -371,7 +375,7 @@ public partial class addProductRetailData : System.Web.UI.Page
         String fProductCode = txtProductCode.Text;
         String fProductName = MySqlHelper.EscapeString(txtProductName.Text);
         String fProductBarcode = txtProductBarcode.Text;
-        String fProductPrice = Convert.ToDecimal(txtProductPrice.Text).ToString("###0.0000");
+        String fProductPrice = txtProductPrice.Text != "" ? Convert.ToDecimal(txtProductPrice.Text).ToString("###0.0000") : "";
         String fProductGroup = ddListProductGroup.SelectedValue;
         String fProductDept = ddListProductDept.SelectedValue;
         String fMaterialGroup = ddListMaterialGroup.SelectedValue;
@@ -1292,12 +1296,12 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                         lbError.Text = sqlUnit;
                     }
+                    script = "alert('Success.');location.replace('addProductRetailData.aspx?edit=" + currProductId + "&shopId=" + HttpUtility.UrlEncode(Request.QueryString["shopId"].ToString()) + "');";
                 }
                 catch (Exception ex)
                 {
                     lbError.Text = ex.Message + " : " + ex.StackTrace + ":" + sql;
                 }
-                script = "alert('Success.');location.replace('addProductRetailData.aspx?edit=" + currProductId + "&shopId=" + Request.QueryString["shopId"].ToString() + "');";
             }
         }
 
@@ -1937,7 +1941,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                         "' " + isEmpty + "></td>");
                     strHtml.Append("<td align='center'>&nbsp;</td>");
 
-                    strHtml.Append("<td align='left'>" + rs.Rows[i]["UnitLargeName"].ToString() + "</td>");
+                    strHtml.Append("<td align='left'>" + HttpUtility.HtmlEncode(rs.Rows[i]["UnitLargeName"].ToString()) + "</td>");
 
                     strHtml.Append("</tr>");
                 }

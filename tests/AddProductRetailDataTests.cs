@@ -23,11 +23,11 @@ public class AddProductRetailDataTests
     }
 
     // Saves a new product with a small unit and two large units through the add form; returns the Success page.
-    Page AddProduct(String code, String barcode, String ratio2 = "24")
+    Page AddProduct(String code, String barcode, String ratio2 = "24", String price = "25.50")
     {
         Page add = site.Get(AddUrl);
         return site.Post(add, Form("btnSave", "x", "txtProductCode", code, "txtProductName", "น้ำส้ม " + code,
-            "txtProductPrice", "25.50", "txtProductBarcode", barcode, "txtUnitSmall", "ขวด", "txtUnitSmallBarcode", barcode,
+            "txtProductPrice", price, "txtProductBarcode", barcode, "txtUnitSmall", "ขวด", "txtUnitSmallBarcode", barcode,
             "txtUnitLarge1", "แพ็ค", "txtUnitLargeRatio1", "6", "txtUnitLarge2", "ลัง", "txtUnitLargeRatio2", ratio2));
     }
 
@@ -140,7 +140,7 @@ public class AddProductRetailDataTests
         String[] units = UnitIds(edit);
 
         Page saved = site.Post(edit, Form("btnSave", "x", "txtProductName", "ส้มคั้น", "txtProductPrice", "1,030.5", "txtUnitSmallBarcode", "8850002-01",
-            "txtUnitLargeRatio1", "12", "txtUnitLarge3", "พาเลท", "txtUnitLargeRatio3", "1,000",
+            "txtUnitLargeRatio1", "12", "txtUnitLarge3", "พาเลท <40 ลัง>", "txtUnitLargeRatio3", "1,000",
             "chkPO", units[0] + "|" + units[1], "defPO", units[1], "chkStockCount", units[1]));
 
         Assert.Equal("Success.", saved.Alert);
@@ -150,9 +150,9 @@ public class AddProductRetailDataTests
         Assert.Equal("1,030.5000", edit.Value("txtProductPrice"));
         Assert.Equal("8850002-01", edit.Value("txtUnitSmallBarcode"));
         Assert.Equal("12.00", edit.Value("txtUnitLargeRatio1"));
-        Assert.Equal("พาเลท", edit.Value("txtUnitLarge3"));
+        Assert.Equal("พาเลท <40 ลัง>", edit.Value("txtUnitLarge3"));
         Assert.Equal("1,000.00", edit.Value("txtUnitLargeRatio3"));
-        Assert.Equal(new[] { "ขวด", "แพ็ค", "ลัง", "พาเลท", "Large 4", "Large 5" }, edit.UnitRows);
+        Assert.Equal(new[] { "ขวด", "แพ็ค", "ลัง", "พาเลท <40 ลัง>", "Large 4", "Large 5" }, edit.UnitRows);
         Assert.Equal(new[] { units[0], units[1] }, edit.Values("chkPO"));
         Assert.Equal(units[1], edit.Value("defPO"));
         Assert.Equal(units[1], edit.Value("chkStockCount"));
@@ -223,13 +223,25 @@ public class AddProductRetailDataTests
     }
 
     [Fact]
-    public void EmptyLargeUnitRatioIsStoredAsZero()
+    public void EmptyPriceAndLargeUnitRatioAreStoredAsZero()
     {
         String code = Site.NewCode();
 
-        Page edit = site.Get(AddProduct(code, code, ratio2: "").NextUrl);
+        Page edit = site.Get(AddProduct(code, code, ratio2: "", price: "").NextUrl);
 
+        Assert.Equal("0.0000", edit.Value("txtProductPrice"));
         Assert.Equal("ลัง", edit.Value("txtUnitLarge2"));
         Assert.Equal("0.00", edit.Value("txtUnitLargeRatio2"));
+    }
+
+    [Fact]
+    public void FailedSaveShowsItsErrorAndNoSuccess()
+    {
+        String code = Site.NewCode();
+
+        Page saved = AddProduct(code, code, price: "1000000000000000");
+
+        Assert.Equal("", saved.Alert);
+        Assert.Contains("Out of range value for column 'ProductPrice'", saved.Error);
     }
 }

@@ -73,7 +73,7 @@ public class Page
         Status = status;
         Location = location;
         Html = html;
-        foreach (Match input in Regex.Matches(html, "<input([^>]*)>"))
+        foreach (Match input in Regex.Matches(html, "<input((?:[^>\"']|\"[^\"]*\"|'[^']*')*)>"))
         {
             String attributes = input.Groups[1].Value;
             String type = Attribute(attributes, "type") ?? "text";
@@ -132,12 +132,12 @@ public class Page
     // The unit table's last column: the unit names of a product's units, "Unit Small" / "Large N" for empty rows.
     public String[] UnitRows
     {
-        get { return Regex.Matches(Html, "<td align='left'>([^<]*)</td>").Select(m => m.Groups[1].Value).ToArray(); }
+        get { return Regex.Matches(Html, "<td align='left'>([^<]*)</td>").Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToArray(); }
     }
 
     public String Error
     {
-        get { return Regex.Match(Html, "<span id=\"lbError\">([^<]*)</span>").Groups[1].Value; }
+        get { return Regex.Match(Html, "<span id=\"lbError\">(.*?)</span>", RegexOptions.Singleline).Groups[1].Value; }
     }
 }
 
