@@ -439,7 +439,7 @@ public partial class addProductRetailData : System.Web.UI.Page
         String[] curSaveUnit = null;
 
         String isDefault = "0";
-        String isEmpty = "";
+        String isChecking = "";
 
         Int32 currUnitSmallId = 0;
         Int32 currUnitLargeId = 0;
@@ -449,25 +449,25 @@ public partial class addProductRetailData : System.Web.UI.Page
         Int32 currProductPriceId = 0;
         Int32 currPGroupId = 0;
 
-        Decimal curUnitLargeRatio = 0;
+        Decimal curProductPrice = 0;
         Decimal curUnitLargeRatio1 = 0;
         Decimal curUnitLargeRatio2 = 0;
         Decimal curUnitLargeRatio3 = 0;
         Decimal curUnitLargeRatio4 = 0;
         Decimal curUnitLargeRatio5 = 0;
 
-        Boolean enableSave = true;
-        Boolean enableSaveBarcode = true;
+        Boolean existingProductCode = true;
+        Boolean existingProductBarcode = true;
         Boolean existingInActiveProduct = false;
 
-        DataTable dtCheckBarcode = new DataTable();
-        DataTable dtSaveBarcode = new DataTable();
+        DataTable dtProductCode = new DataTable();
+        DataTable dtProductBarcode = new DataTable();
 
         DataTable dt = new DataTable();
 
         DataRow[] dr = null;
-        DataRow[] drSaveBarcode = null;
-        DataRow[] drForDefault = null;
+        DataRow[] drProductCode = null;
+        DataRow[] drProductBarcode = null;
 
         sql = "";
 
@@ -476,49 +476,49 @@ public partial class addProductRetailData : System.Web.UI.Page
             editId = cleanIdList(Request.QueryString.Get("edit").ToString());
             shopId = Request.QueryString["shopId"].ToString();
 
-            dtCheckBarcode = getProductCode(fProductCode);
+            dtProductCode = getProductCode(fProductCode);
 
-            if (dtCheckBarcode.Rows.Count == 0)
+            if (dtProductCode.Rows.Count == 0)
             {
-                enableSave = false;
+                existingProductCode = false;
             }
             else
             {
-                isEmpty = "ProductID = " + editId;
-                isEmpty += " AND ProductCode = '" + fProductCode.Replace("'", "''") + "'";
-                drSaveBarcode = dtCheckBarcode.Select(isEmpty);
-                if (drSaveBarcode.GetUpperBound(0) >= 0)
+                isChecking = "ProductID = " + editId;
+                isChecking += " AND ProductCode = '" + fProductCode.Replace("'", "''") + "'";
+                drProductCode = dtProductCode.Select(isChecking);
+                if (drProductCode.GetUpperBound(0) >= 0)
                 {
-                    enableSave = false;
+                    existingProductCode = false;
                 }
                 else
                 {
-                    enableSave = true;
+                    existingProductCode = true;
                 }
             }
 
-            dtSaveBarcode = getProductBarcode(fProductBarcode);
+            dtProductBarcode = getProductBarcode(fProductBarcode);
 
-            if (dtSaveBarcode.Rows.Count == 0)
+            if (dtProductBarcode.Rows.Count == 0)
             {
-                enableSaveBarcode = false;
+                existingProductBarcode = false;
             }
             else
             {
-                isEmpty = "ProductID = " + editId;
-                isEmpty += " AND ProductBarcode = '" + fProductBarcode.Replace("'", "''") + "'";
-                drForDefault = dtSaveBarcode.Select(isEmpty);
-                if (drForDefault.GetUpperBound(0) >= 0)
+                isChecking = "ProductID = " + editId;
+                isChecking += " AND ProductBarcode = '" + fProductBarcode.Replace("'", "''") + "'";
+                drProductBarcode = dtProductBarcode.Select(isChecking);
+                if (drProductBarcode.GetUpperBound(0) >= 0)
                 {
-                    enableSaveBarcode = false;
+                    existingProductBarcode = false;
                 }
                 else
                 {
-                    enableSaveBarcode = true;
+                    existingProductBarcode = true;
                 }
             }
 
-            if (!enableSave && !enableSaveBarcode)
+            if (!existingProductCode && !existingProductBarcode)
             {
                 DataTable dtUnitLargeCurId = getCurrentIDWithTable("UnitLarge", "UnitLargeID");
                 DataTable dtUnitRatioCurId = getCurrentIDWithTable("UnitRatio", "UnitID");
@@ -537,14 +537,14 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     if (fProductPrice != "")
                     {
-                        curUnitLargeRatio = Convert.ToDecimal(fProductPrice);
+                        curProductPrice = Convert.ToDecimal(fProductPrice);
                     }
                     else
                     {
-                        curUnitLargeRatio = 0;
+                        curProductPrice = 0;
                     }
 
-                    sql += "\r\n UPDATE productprice SET ProductPrice = " + curUnitLargeRatio;
+                    sql += "\r\n UPDATE productprice SET ProductPrice = " + curProductPrice;
                     sql += "\r\n WHERE ProductPriceID = " + dt.Rows[0]["ProductPriceID"].ToString();
                     sql += "\r\n AND ProductID = " + editId + ";";
 
@@ -556,8 +556,8 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     for (Int32 dtRow = 0; dtRow < dt.Rows.Count; dtRow++)
                     {
-                        isEmpty = "chkUnitLarge = " + dt.Rows[0]["chkUnitLarge"].ToString();
-                        dr = dt.Select(isEmpty);
+                        isChecking = "chkUnitLarge = " + dt.Rows[0]["chkUnitLarge"].ToString();
+                        dr = dt.Select(isChecking);
                         if (dr.GetUpperBound(0) >= 0)
                         {
                             sql += "\r\n UPDATE unitsmall SET UnitSmallName = '" + fUnitSmall + "'";
@@ -587,8 +587,8 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                         if (hdLarge1.Value != "")
                         {
-                            isEmpty = "chkUnitLarge = " + hdLarge1.Value;
-                            dr = dt.Select(isEmpty);
+                            isChecking = "chkUnitLarge = " + hdLarge1.Value;
+                            dr = dt.Select(isChecking);
                             if (dr.GetUpperBound(0) >= 0)
                             {
                                 sql += "\r\n UPDATE unitlarge SET UnitLargeName = '" + fUnitLarge1 + "'";
@@ -625,8 +625,8 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                         if (hdLarge2.Value != "")
                         {
-                            isEmpty = "chkUnitLarge = " + hdLarge2.Value;
-                            dr = dt.Select(isEmpty);
+                            isChecking = "chkUnitLarge = " + hdLarge2.Value;
+                            dr = dt.Select(isChecking);
                             if (dr.GetUpperBound(0) >= 0)
                             {
                                 sql += "\r\n UPDATE unitlarge SET UnitLargeName = '" + fUnitLarge2 + "'";
@@ -663,8 +663,8 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                         if (hdLarge3.Value != "")
                         {
-                            isEmpty = "chkUnitLarge = " + hdLarge3.Value;
-                            dr = dt.Select(isEmpty);
+                            isChecking = "chkUnitLarge = " + hdLarge3.Value;
+                            dr = dt.Select(isChecking);
                             if (dr.GetUpperBound(0) >= 0)
                             {
                                 sql += "\r\n UPDATE unitlarge SET UnitLargeName = '" + fUnitLarge3 + "'";
@@ -701,8 +701,8 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                         if (hdLarge4.Value != "")
                         {
-                            isEmpty = "chkUnitLarge = " + hdLarge4.Value;
-                            dr = dt.Select(isEmpty);
+                            isChecking = "chkUnitLarge = " + hdLarge4.Value;
+                            dr = dt.Select(isChecking);
                             if (dr.GetUpperBound(0) >= 0)
                             {
                                 sql += "\r\n UPDATE unitlarge SET UnitLargeName = '" + fUnitLarge4 + "'";
@@ -738,8 +738,8 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                         if (hdLarge5.Value != "")
                         {
-                            isEmpty = "chkUnitLarge = " + hdLarge5.Value;
-                            dr = dt.Select(isEmpty);
+                            isChecking = "chkUnitLarge = " + hdLarge5.Value;
+                            dr = dt.Select(isChecking);
                             if (dr.GetUpperBound(0) >= 0)
                             {
                                 sql += "\r\n UPDATE unitlarge SET UnitLargeName = '" + fUnitLarge5 + "'";
@@ -1061,11 +1061,11 @@ public partial class addProductRetailData : System.Web.UI.Page
             {
                 sql = "";
 
-                if (enableSave)
+                if (existingProductCode)
                 {
                     script = "alert('Existing Product Code!!!.Please Insert New Product Code.');";
                 }
-                else if (enableSaveBarcode)
+                else if (existingProductBarcode)
                 {
                     script = "alert('Existing Product Barcode!!!.Please Insert New Product Barcode.');";
                 }
@@ -1084,43 +1084,43 @@ public partial class addProductRetailData : System.Web.UI.Page
         {
             shopId = Request.QueryString["shopId"].ToString();
 
-            dtCheckBarcode = getProductCode(fProductCode);
-            dtSaveBarcode = getProductBarcode(fProductBarcode);
+            dtProductCode = getProductCode(fProductCode);
+            dtProductBarcode = getProductBarcode(fProductBarcode);
 
-            if (dtCheckBarcode.Rows.Count > 0)
+            if (dtProductCode.Rows.Count > 0)
             {
-                if (dtCheckBarcode.Rows[0]["Deleted1"].ToString() == "1")
+                if (dtProductCode.Rows[0]["Deleted1"].ToString() == "1")
                 {
-                    enableSave = false;
+                    existingProductCode = false;
                     existingInActiveProduct = true;
                 }
                 else
                 {
-                    enableSave = true;
+                    existingProductCode = true;
                     existingInActiveProduct = false;
                 }
             }
             else
             {
-                enableSave = false;
+                existingProductCode = false;
                 existingInActiveProduct = false;
             }
-            if (dtSaveBarcode.Rows.Count > 0)
+            if (dtProductBarcode.Rows.Count > 0)
             {
                 if (existingInActiveProduct)
                 {
-                    enableSaveBarcode = false;
+                    existingProductBarcode = false;
                 }
                 else
                 {
-                    enableSaveBarcode = true;
+                    existingProductBarcode = true;
                 }
             }
             else
             {
-                enableSaveBarcode = false;
+                existingProductBarcode = false;
             }
-            if (!enableSave && !enableSaveBarcode)
+            if (!existingProductCode && !existingProductBarcode)
             {
                 DataTable dtUnitSmallId = getCurrentIDWithTable("UnitSmall", "UnitSmallID");
                 DataTable dtUnitLargeId = getCurrentIDWithTable("UnitLarge", "UnitLargeID");
@@ -1140,7 +1140,7 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                 if(existingInActiveProduct)
                 {
-                    sql += "\r\n UPDATE products SET Deleted = 1,UpdateDate = NOW() WHERE ProductID = " + dtCheckBarcode.Rows[0]["ProductID"].ToString() + ";";
+                    sql += "\r\n UPDATE products SET Deleted = 1,UpdateDate = NOW() WHERE ProductID = " + dtProductCode.Rows[0]["ProductID"].ToString() + ";";
                 }
 
                 if (fUnitSmall != "")
@@ -1253,15 +1253,15 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     if (fProductPrice != "")
                     {
-                        curUnitLargeRatio = Convert.ToDecimal(fProductPrice);
+                        curProductPrice = Convert.ToDecimal(fProductPrice);
                     }
                     else
                     {
-                        curUnitLargeRatio = 0;
+                        curProductPrice = 0;
                     }
 
                     sql += "\r\n INSERT INTO productprice(ProductPriceID,ProductID,ProductPrice,MainPrice,SaleMode)";
-                    sql += "\r\n VALUES(" + currProductPriceId + "," + currProductId + "," + curUnitLargeRatio + ",1,1);";
+                    sql += "\r\n VALUES(" + currProductPriceId + "," + currProductId + "," + curProductPrice + ",1,1);";
 
                     sql += "\r\n INSERT INTO pcomponentgroup(PGroupID,ProductID,SaleMode,StartDate,EndDate)";
                     sql += "\r\n VALUES(" + currPGroupId + "," + currProductId + ",1,'2000-01-01',NULL);";
@@ -1276,11 +1276,11 @@ public partial class addProductRetailData : System.Web.UI.Page
             else
             {
                 sql = "";
-                if (dtCheckBarcode.Rows.Count > 0)
+                if (dtProductCode.Rows.Count > 0)
                 {
                     script = "alert('Existing Product Code!!!.Please Insert New Product Code.');";
                 }
-                else if (dtSaveBarcode.Rows.Count > 0)
+                else if (dtProductBarcode.Rows.Count > 0)
                 {
                     script = "alert('Existing Product Barcode!!!.Please Insert New Product Barcode.');";
                 }
@@ -1689,7 +1689,7 @@ public partial class addProductRetailData : System.Web.UI.Page
     protected StringBuilder genSetUnitTable(DataTable rs, DataTable rsUnitSetting)
     {
         StringBuilder strHtml = new StringBuilder();
-        String isEmpty = "";
+        String isChecked = "";
         String isChecking = "";
         String isSelected = "";
 
@@ -1790,16 +1790,16 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     if (drChecking.GetUpperBound(0) >= 0)
                     {
-                        isEmpty = "checked";
+                        isChecked = "checked";
                         if (drChecking[0]["IsDefault"].ToString() == "1") { isSelected = "checked"; }
                         else { isSelected = ""; };
                     }
-                    else { isSelected = ""; isEmpty = ""; }
+                    else { isSelected = ""; isChecked = ""; }
 
                     strHtml.Append("<td align='center'><input type='radio' name='defPO' value='" + rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + 
                         "_" + rs.Rows[i]["UnitLargeID"].ToString() +"' " + isSelected + "></td>");
                     strHtml.Append("<td align='center'><input type='checkbox' name='chkPO' value='" + rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() +
-                        "_" + rs.Rows[i]["UnitLargeID"].ToString() + "' " + isEmpty + "></td>");
+                        "_" + rs.Rows[i]["UnitLargeID"].ToString() + "' " + isChecked + "></td>");
                     strHtml.Append("<td align='center'><input type='hidden' name='hdId' value='" + rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() +
                         "_" + rs.Rows[i]["UnitLargeID"].ToString() + "' />&nbsp;</td>");
 
@@ -1812,18 +1812,18 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     if (drChecking.GetUpperBound(0) >= 0)
                     {
-                        isEmpty = "checked";
+                        isChecked = "checked";
                         if (drChecking[0]["IsDefault"].ToString() == "1") { isSelected = "checked"; }
                         else { isSelected = ""; };
                     }
-                    else { isSelected = ""; isEmpty = ""; }
+                    else { isSelected = ""; isChecked = ""; }
 
                     strHtml.Append("<td align='center'><input type='radio' name='defStockCount' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
                         "' " + isSelected + "></td>");
                     strHtml.Append("<td align='center'><input type='checkbox' name='chkStockCount' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
-                        "' " + isEmpty + "></td>");
+                        "' " + isChecked + "></td>");
                     strHtml.Append("<td align='center'>&nbsp;</td>");
 
                     isChecking = "MaterialID = " + MaterialId.ToString();
@@ -1835,18 +1835,18 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     if (drChecking.GetUpperBound(0) >= 0)
                     {
-                        isEmpty = "checked";
+                        isChecked = "checked";
                         if (drChecking[0]["IsDefault"].ToString() == "1") { isSelected = "checked"; }
                         else { isSelected = ""; };
                     }
-                    else { isSelected = ""; isEmpty = ""; }
+                    else { isSelected = ""; isChecked = ""; }
 
                     strHtml.Append("<td align='center'><input type='radio' name='defReceive' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
                         "' " + isSelected + "></td>");
                     strHtml.Append("<td align='center'><input type='checkbox' name='chkReceive' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
-                        "' " + isEmpty + "></td>");
+                        "' " + isChecked + "></td>");
                     strHtml.Append("<td align='center'>&nbsp;</td>");
 
                     isChecking = "MaterialID = " + MaterialId.ToString();
@@ -1858,18 +1858,18 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     if (drChecking.GetUpperBound(0) >= 0)
                     {
-                        isEmpty = "checked";
+                        isChecked = "checked";
                         if (drChecking[0]["IsDefault"].ToString() == "1") { isSelected = "checked"; }
                         else { isSelected = ""; };
                     }
-                    else { isSelected = ""; isEmpty = ""; }
+                    else { isSelected = ""; isChecked = ""; }
 
                     strHtml.Append("<td align='center'><input type='radio' name='defTransfer' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
                         "' " + isSelected + "></td>");
                     strHtml.Append("<td align='center'><input type='checkbox' name='chkTransfer' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
-                        "' " + isEmpty + "></td>");
+                        "' " + isChecked + "></td>");
                     strHtml.Append("<td align='center'>&nbsp;</td>");
 
                     isChecking = "MaterialID = " + MaterialId.ToString();
@@ -1881,18 +1881,18 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     if (drChecking.GetUpperBound(0) >= 0)
                     {
-                        isEmpty = "checked";
+                        isChecked = "checked";
                         if (drChecking[0]["IsDefault"].ToString() == "1") { isSelected = "checked"; }
                         else { isSelected = ""; };
                     }
-                    else { isSelected = ""; isEmpty = ""; }
+                    else { isSelected = ""; isChecked = ""; }
 
                     strHtml.Append("<td align='center'><input type='radio' name='defRequest' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
                         "' " + isSelected + "></td>");
                     strHtml.Append("<td align='center'><input type='checkbox' name='chkRequest' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
-                        "' " + isEmpty + "></td>");
+                        "' " + isChecked + "></td>");
                     strHtml.Append("<td align='center'>&nbsp;</td>");
 
                     isChecking = "MaterialID = " + MaterialId.ToString();
@@ -1904,18 +1904,18 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     if (drChecking.GetUpperBound(0) >= 0)
                     {
-                        isEmpty = "checked";
+                        isChecked = "checked";
                         if (drChecking[0]["IsDefault"].ToString() == "1") { isSelected = "checked"; }
                         else { isSelected = ""; };
                     }
-                    else { isSelected = ""; isEmpty = ""; }
+                    else { isSelected = ""; isChecked = ""; }
 
                     strHtml.Append("<td align='center'><input type='radio' name='defAdjust' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
                         "' " + isSelected + "></td>");
                     strHtml.Append("<td align='center'><input type='checkbox' name='chkAdjust' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
-                        "' " + isEmpty + "></td>");
+                        "' " + isChecked + "></td>");
                     strHtml.Append("<td align='center'>&nbsp;</td>");
 
                     isChecking = "MaterialID = " + MaterialId.ToString();
@@ -1927,18 +1927,18 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     if (drChecking.GetUpperBound(0) >= 0)
                     {
-                        isEmpty = "checked";
+                        isChecked = "checked";
                         if (drChecking[0]["IsDefault"].ToString() == "1") { isSelected = "checked"; }
                         else { isSelected = ""; };
                     }
-                    else { isSelected = ""; isEmpty = ""; }
+                    else { isSelected = ""; isChecked = ""; }
 
                     strHtml.Append("<td align='center'><input type='radio' name='defPrefinish' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
                         "' " + isSelected + "></td>");
                     strHtml.Append("<td align='center'><input type='checkbox' name='chkPrefinish' value='" +
                         rs.Rows[i]["MaterialID"].ToString() + "_" + rs.Rows[i]["UnitSmallID"].ToString() + "_" + rs.Rows[i]["UnitLargeID"].ToString() +
-                        "' " + isEmpty + "></td>");
+                        "' " + isChecked + "></td>");
                     strHtml.Append("<td align='center'>&nbsp;</td>");
 
                     strHtml.Append("<td align='left'>" + HttpUtility.HtmlEncode(rs.Rows[i]["UnitLargeName"].ToString()) + "</td>");
