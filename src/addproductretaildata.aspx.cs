@@ -35,7 +35,6 @@ public partial class addProductRetailData : System.Web.UI.Page
             String editId = "0";
             String shopId = "-1";
             DataTable dt = new DataTable();
-            DataTable dtForUnitSetting = new DataTable();
             DataTable dtUnitSetting = new DataTable();
             setTheme(langId);
             conn = db.EstablishConnection();
@@ -62,10 +61,9 @@ public partial class addProductRetailData : System.Web.UI.Page
                     editId = Request.QueryString.Get("edit").ToString();
                     dt = getProductRetailData(editId);
                     dtUnitSetting = getMaterialDocumentTypeUnitSetting(editId);
-                    dtForUnitSetting = dt;
                     setProductRetail(dt);
                 }
-                createSetUnitTable(dtForUnitSetting, dtUnitSetting);
+                createSetUnitTable(dt, dtUnitSetting);
             }
         }
         catch (Exception ex)
@@ -147,21 +145,12 @@ public partial class addProductRetailData : System.Web.UI.Page
 
     protected void createDDListProductGroup(String shopId)
     {
-        String groupId = "";
         DataTable dtGroup = getProductGroupByShopData(shopId);
         ddListProductGroup.DataSource = dtGroup;
         ddListProductGroup.DataTextField = "ProductGroupName";
         ddListProductGroup.DataValueField = "ProductGroupID";
         ddListProductGroup.DataBind();
 
-        for (Int32 i = 0; i < dtGroup.Rows.Count; i++)
-        {
-            if (i != 0)
-            {
-                groupId += ",";
-            }
-            groupId += dtGroup.Rows[i]["ProductGroupID"].ToString();
-        }
         if (dtGroup.Rows.Count > 0)
         {
             createDDListProductDept(dtGroup.Rows[0]["ProductGroupID"].ToString());
@@ -170,60 +159,31 @@ public partial class addProductRetailData : System.Web.UI.Page
 
     protected void createDDListProductDept(String groupId)
     {        
-        String deptId = "";
         DataTable dtDept = getProductDeptByGroupData(groupId);
         ddListProductDept.DataSource = dtDept;
         ddListProductDept.DataTextField = "ProductDeptName";
         ddListProductDept.DataValueField = "ProductDeptID";
         ddListProductDept.DataBind();
-
-        for (Int32 i = 0; i < dtDept.Rows.Count; i++)
-        {
-            if (i != 0)
-            {
-                deptId += ",";
-            }
-            deptId += dtDept.Rows[i]["ProductDeptID"].ToString();
-        }
     }
 
     protected void createDDListMaterialGroup()
     {
-        String groupId = "";
         DataTable dtGroup = getMaterialGroupData("-1");
         ddListMaterialGroup.DataSource = dtGroup;
         ddListMaterialGroup.DataTextField = "MaterialGroupName";
         ddListMaterialGroup.DataValueField = "MaterialGroupID";
         ddListMaterialGroup.DataBind();
 
-        for (Int32 i = 0; i < dtGroup.Rows.Count; i++)
-        {
-            if (i != 0)
-            {
-                groupId += ",";
-            }
-            groupId += dtGroup.Rows[i]["MaterialGroupID"].ToString();
-        }
         createDDListMaterialDept(dtGroup.Rows[0]["MaterialGroupID"].ToString());
     }
 
     protected void createDDListMaterialDept(String groupId)
     {
-        String deptId = "";
         DataTable dtDept = getMaterialDeptByGroupData(groupId);
         ddListMaterialDept.DataSource = dtDept;
         ddListMaterialDept.DataTextField = "MaterialDeptName";
         ddListMaterialDept.DataValueField = "MaterialDeptID";
         ddListMaterialDept.DataBind();
-
-        for (Int32 i = 0; i < dtDept.Rows.Count; i++)
-        {
-            if (i != 0)
-            {
-                deptId += ",";
-            }
-            deptId += dtDept.Rows[i]["MaterialDeptID"].ToString();
-        }
     }
     
     protected void createRadioListProductType()
@@ -359,9 +319,7 @@ public partial class addProductRetailData : System.Web.UI.Page
 
     protected void createSetUnitTable(DataTable rs, DataTable rsUnitSetting)
     {
-        StringBuilder strHtml = new StringBuilder();
-        strHtml = genSetUnitTable(rs, rsUnitSetting);
-        lbSetUnitTable.Text = strHtml.ToString();
+        lbSetUnitTable.Text = genSetUnitTable(rs, rsUnitSetting).ToString();
     }
     
     protected void btnSave_Click(object sender, EventArgs e)
@@ -842,7 +800,6 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     for (Int32 pr = 0; pr < arrHidSettingUnit.Length; pr++)
                     {
-                        curSaveUnit = null;
                         curSaveUnit = arrHidSettingUnit[pr].Split('_');
 
                         isDefault = "0";
@@ -1457,7 +1414,6 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                 for (Int32 pr = 0; pr < arrHidSettingUnit.Length; pr++)
                 {
-                    curSaveUnit = null;
                     curSaveUnit = arrHidSettingUnit[pr].Split('_');
 
                     isDefault = "0";
@@ -2052,39 +2008,33 @@ public partial class addProductRetailData : System.Web.UI.Page
     {
         String sql = "SELECT * FROM productgroup WHERE deleted = 0";
 
-        DataTable dt = new DataTable();
         if (shopId != "-1" && shopId != "")
         {
             sql += "\r\n AND ProductLevelID IN(" + cleanIdList(shopId) + ")";
         }
-        dt = db.List(sql, conn);
-        return dt;
+        return db.List(sql, conn);
     }
 
     protected DataTable getProductGroupData(String groupId)
     {
         String sql = "SELECT * FROM productgroup WHERE deleted = 0";
 
-        DataTable dt = new DataTable();
         if (groupId != "-1" && groupId != "")
         {
             sql += "\r\n AND ProductGroupID IN(" + groupId + ")";
         }
-        dt = db.List(sql, conn);
-        return dt;
+        return db.List(sql, conn);
     }
 
     protected DataTable getProductDeptByGroupData(String groupId)
     {
         String sql = "SELECT * FROM productdept WHERE deleted = 0";
 
-        DataTable dt = new DataTable();
         if (groupId != "-1" && groupId != "")
         {
             sql += "\r\n AND ProductGroupID IN(" + groupId + ")";
         }
-        dt = db.List(sql, conn);
-        return dt;
+        return db.List(sql, conn);
     }
     
     protected DataTable getProductCode(String productCode)
@@ -2094,9 +2044,7 @@ public partial class addProductRetailData : System.Web.UI.Page
         sql += "\r\n LEFT JOIN materials AS m ON(b.MaterialID = m.MaterialID)";
         sql += "\r\n WHERE p.deleted = 0 AND p.ProductCode = '" + MySqlHelper.EscapeString(productCode) + "'";
 
-        DataTable dt = new DataTable();
-        dt = db.List(sql, conn);
-        return dt;
+        return db.List(sql, conn);
     }
 
     protected DataTable getProductBarcode(String barcode)
@@ -2106,35 +2054,29 @@ public partial class addProductRetailData : System.Web.UI.Page
         sql += "\r\n LEFT JOIN materials AS m ON(b.MaterialID = m.MaterialID)";
         sql += "\r\n WHERE p.deleted = 0 AND p.ProductBarcode = '" + MySqlHelper.EscapeString(barcode) + "'";
 
-        DataTable dt = new DataTable();
-        dt = db.List(sql, conn);
-        return dt;
+        return db.List(sql, conn);
     }
 
     protected DataTable getMaterialGroupData(String groupId)
     {
         String sql = "SELECT * FROM materialgroup WHERE deleted = 0";
 
-        DataTable dt = new DataTable();
         if (groupId != "-1" && groupId != "")
         {
             sql += "\r\n AND MaterialGroupID IN(" + groupId + ")";
         }
-        dt = db.List(sql, conn);
-        return dt;
+        return db.List(sql, conn);
     }
 
     protected DataTable getMaterialDeptByGroupData(String groupId)
     {
         String sql = "SELECT * FROM materialdept WHERE deleted = 0";
 
-        DataTable dt = new DataTable();
         if (groupId != "-1" && groupId != "")
         {
             sql += "\r\n AND MaterialGroupID IN(" + groupId + ")";
         }
-        dt = db.List(sql, conn);
-        return dt;
+        return db.List(sql, conn);
     }
 
     protected DataTable getMaterialDocumentTypeUnitSetting(String productId)
@@ -2144,10 +2086,7 @@ public partial class addProductRetailData : System.Web.UI.Page
         sql += "\r\n JOIN materialdocumenttypeunitsetting AS us ON(b.MaterialID = us.MaterialID)";
         sql += "\r\n WHERE b.ProductID = " + cleanIdList(productId);
 
-        DataTable dt = new DataTable();
-        dt = db.List(sql, conn);
-
-        return dt;
+        return db.List(sql, conn);
     }
 
     protected DataTable getProductRetailData(String id)
