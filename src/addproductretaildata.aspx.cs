@@ -41,7 +41,7 @@ public partial class addProductRetailData : System.Web.UI.Page
 
             if (Request.QueryString["shopId"] != null)
             {
-                shopId = Request.QueryString["shopId"].ToString();
+                shopId = Request.QueryString["shopId"];
             }
             if (!this.IsPostBack)
             {
@@ -58,7 +58,7 @@ public partial class addProductRetailData : System.Web.UI.Page
                 radioServiceCharge.SelectedValue = "0";
                 if (Request.QueryString.Get("edit") != null)
                 {
-                    editId = Request.QueryString.Get("edit").ToString();
+                    editId = Request.QueryString.Get("edit");
                     dt = getProductRetailData(editId);
                     dtUnitSetting = getMaterialDocumentTypeUnitSetting(editId);
                     setProductRetail(dt);
@@ -431,8 +431,8 @@ public partial class addProductRetailData : System.Web.UI.Page
 
         if (Request.QueryString["edit"] != null && Request.QueryString["shopId"] != null)
         {
-            editId = cleanIdList(Request.QueryString.Get("edit").ToString());
-            shopId = Request.QueryString["shopId"].ToString();
+            editId = cleanIdList(Request.QueryString.Get("edit"));
+            shopId = Request.QueryString["shopId"];
 
             dtProductCode = getProductCode(fProductCode);
 
@@ -730,63 +730,63 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                     if (Request.Form["HdId"] != null)
                     {
-                        hidSettingUnitId = cleanIdList(Request.Form["HdId"].ToString());
+                        hidSettingUnitId = cleanIdList(Request.Form["HdId"]);
                     }
                     if (Request.Form["defPO"] != null)
                     {
-                        fDefPO = Request.Form["defPO"].ToString();
+                        fDefPO = Request.Form["defPO"];
                     }
                     if (Request.Form["chkPO"] != null)
                     {
-                        fChkPO = Request.Form["chkPO"].ToString();
+                        fChkPO = Request.Form["chkPO"];
                     }
                     if (Request.Form["defStockCount"] != null)
                     {
-                        fDefStockCount = Request.Form["defStockCount"].ToString();
+                        fDefStockCount = Request.Form["defStockCount"];
                     }
                     if (Request.Form["chkStockCount"] != null)
                     {
-                        fChkStockCount = Request.Form["chkStockCount"].ToString();
+                        fChkStockCount = Request.Form["chkStockCount"];
                     }
                     if (Request.Form["defReceive"] != null)
                     {
-                        fDefReceive = Request.Form["defReceive"].ToString();
+                        fDefReceive = Request.Form["defReceive"];
                     }
                     if (Request.Form["chkReceive"] != null)
                     {
-                        fChkReceive = Request.Form["chkReceive"].ToString();
+                        fChkReceive = Request.Form["chkReceive"];
                     }
                     if (Request.Form["defTransfer"] != null)
                     {
-                        fDefTransfer = Request.Form["defTransfer"].ToString();
+                        fDefTransfer = Request.Form["defTransfer"];
                     }
                     if (Request.Form["chkTransfer"] != null)
                     {
-                        fChkTransfer = Request.Form["chkTransfer"].ToString();
+                        fChkTransfer = Request.Form["chkTransfer"];
                     }
                     if (Request.Form["defRequest"] != null)
                     {
-                        fDefRequest = Request.Form["defRequest"].ToString();
+                        fDefRequest = Request.Form["defRequest"];
                     }
                     if (Request.Form["chkRequest"] != null)
                     {
-                        fChkRequest = Request.Form["chkRequest"].ToString();
+                        fChkRequest = Request.Form["chkRequest"];
                     }
                     if (Request.Form["defAdjust"] != null)
                     {
-                        fDefAdjust = Request.Form["defAdjust"].ToString();
+                        fDefAdjust = Request.Form["defAdjust"];
                     }
                     if (Request.Form["chkAdjust"] != null)
                     {
-                        fChkAdjust = Request.Form["chkAdjust"].ToString();
+                        fChkAdjust = Request.Form["chkAdjust"];
                     }
                     if (Request.Form["defPrefinish"] != null)
                     {
-                        fDefPrefinish = Request.Form["defPrefinish"].ToString();
+                        fDefPrefinish = Request.Form["defPrefinish"];
                     }
                     if (Request.Form["chkPrefinish"] != null)
                     {
-                        fChkPrefinish = Request.Form["chkPrefinish"].ToString();
+                        fChkPrefinish = Request.Form["chkPrefinish"];
                     }
 
                     arrHidSettingUnit = hidSettingUnitId.Split(',');
@@ -1039,7 +1039,7 @@ public partial class addProductRetailData : System.Web.UI.Page
         }
         else if (Request.QueryString.Get("add") != null && Request.QueryString["shopId"] != null)
         {
-            shopId = Request.QueryString["shopId"].ToString();
+            shopId = Request.QueryString["shopId"];
 
             dtProductCode = getProductCode(fProductCode);
             dtProductBarcode = getProductBarcode(fProductBarcode);
@@ -1253,7 +1253,7 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                         lbError.Text = sqlUnit;
                     }
-                    script = "alert('Success.');location.replace('addProductRetailData.aspx?edit=" + currProductId + "&shopId=" + HttpUtility.UrlEncode(Request.QueryString["shopId"].ToString()) + "');";
+                    script = "alert('Success.');location.replace('addProductRetailData.aspx?edit=" + currProductId + "&shopId=" + HttpUtility.UrlEncode(shopId) + "');";
                 }
                 catch (Exception ex)
                 {
@@ -1294,8 +1294,7 @@ public partial class addProductRetailData : System.Web.UI.Page
         {
             if (Request.QueryString["edit"] != null && Request.QueryString["shopId"] != null)
             {
-                String editId = Request.QueryString.Get("edit").ToString();
-                String shopId = Request.QueryString["shopId"].ToString();
+                String editId = Request.QueryString.Get("edit");
 
                 DataTable dt = getProductRetailData(editId);
                 DataTable dtUnitSetting = getMaterialDocumentTypeUnitSetting(editId);
@@ -1344,63 +1343,63 @@ public partial class addProductRetailData : System.Web.UI.Page
 
                 if (Request.Form["HdId"] != null)
                 {
-                    hidSettingUnitId = cleanIdList(Request.Form["HdId"].ToString());
+                    hidSettingUnitId = cleanIdList(Request.Form["HdId"]);
                 }
                 if (Request.Form["defPO"] != null)
                 {
-                    fDefPO = Request.Form["defPO"].ToString();
+                    fDefPO = Request.Form["defPO"];
                 }
                 if (Request.Form["chkPO"] != null)
                 {
-                    fChkPO = Request.Form["chkPO"].ToString();
+                    fChkPO = Request.Form["chkPO"];
                 }
                 if (Request.Form["defStockCount"] != null)
                 {
-                    fDefStockCount = Request.Form["defStockCount"].ToString();
+                    fDefStockCount = Request.Form["defStockCount"];
                 }
                 if (Request.Form["chkStockCount"] != null)
                 {
-                    fChkStockCount = Request.Form["chkStockCount"].ToString();
+                    fChkStockCount = Request.Form["chkStockCount"];
                 }
                 if (Request.Form["defReceive"] != null)
                 {
-                    fDefReceive = Request.Form["defReceive"].ToString();
+                    fDefReceive = Request.Form["defReceive"];
                 }
                 if (Request.Form["chkReceive"] != null)
                 {
-                    fChkReceive = Request.Form["chkReceive"].ToString();
+                    fChkReceive = Request.Form["chkReceive"];
                 }
                 if (Request.Form["defTransfer"] != null)
                 {
-                    fDefTransfer = Request.Form["defTransfer"].ToString();
+                    fDefTransfer = Request.Form["defTransfer"];
                 }
                 if (Request.Form["chkTransfer"] != null)
                 {
-                    fChkTransfer = Request.Form["chkTransfer"].ToString();
+                    fChkTransfer = Request.Form["chkTransfer"];
                 }
                 if (Request.Form["defRequest"] != null)
                 {
-                    fDefRequest = Request.Form["defRequest"].ToString();
+                    fDefRequest = Request.Form["defRequest"];
                 }
                 if (Request.Form["chkRequest"] != null)
                 {
-                    fChkRequest = Request.Form["chkRequest"].ToString();
+                    fChkRequest = Request.Form["chkRequest"];
                 }
                 if (Request.Form["defAdjust"] != null)
                 {
-                    fDefAdjust = Request.Form["defAdjust"].ToString();
+                    fDefAdjust = Request.Form["defAdjust"];
                 }
                 if (Request.Form["chkAdjust"] != null)
                 {
-                    fChkAdjust = Request.Form["chkAdjust"].ToString();
+                    fChkAdjust = Request.Form["chkAdjust"];
                 }
                 if (Request.Form["defPrefinish"] != null)
                 {
-                    fDefPrefinish = Request.Form["defPrefinish"].ToString();
+                    fDefPrefinish = Request.Form["defPrefinish"];
                 }
                 if (Request.Form["chkPrefinish"] != null)
                 {
-                    fChkPrefinish = Request.Form["chkPrefinish"].ToString();
+                    fChkPrefinish = Request.Form["chkPrefinish"];
                 }
 
                 arrHidSettingUnit = hidSettingUnitId.Split(',');

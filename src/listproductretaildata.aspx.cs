@@ -21,7 +21,7 @@ public partial class listProductRetailData : System.Web.UI.Page
 
             if (Request.QueryString["shopId"] != null)
             {
-                shopId = Request.QueryString["shopId"].ToString();
+                shopId = Request.QueryString["shopId"];
             }
             lbProductTable.Text = genProductTable(getProductRetailList(), shopId).ToString();
         }
