@@ -1966,24 +1966,24 @@ public partial class addProductRetailData : System.Web.UI.Page
     {
         String sql = "";
 
-        DataTable dtRange1 = new DataTable();
-        DataTable dtRange2 = new DataTable();
+        DataTable dtRangeType = new DataTable();
+        DataTable dtRange = new DataTable();
         DataTable dt = new DataTable();
 
         try
         {
             sql = "SELECT * FROM idrangetype WHERE description = '" + tableName + "'";
-            dtRange1 = db.List(sql, conn);
+            dtRangeType = db.List(sql, conn);
 
-            if (dtRange1.Rows.Count > 0)
+            if (dtRangeType.Rows.Count > 0)
             {
-                sql = "SELECT * FROM idrange WHERE ProductLevelID = 1 AND IDRangeTypeID = " + dtRange1.Rows[0]["IDRangeTypeID"].ToString();
-                dtRange2 = db.List(sql, conn);
+                sql = "SELECT * FROM idrange WHERE ProductLevelID = 1 AND IDRangeTypeID = " + dtRangeType.Rows[0]["IDRangeTypeID"].ToString();
+                dtRange = db.List(sql, conn);
 
-                if (dtRange2.Rows.Count > 0)
+                if (dtRange.Rows.Count > 0)
                 {
-                    sql = "SELECT IFNULL(MAX(" + tableField + ")," + dtRange2.Rows[0]["MinID"].ToString() + ") AS Curr" + tableField + " FROM " +
-                       tableName + " WHERE " + tableField + " BETWEEN " + dtRange2.Rows[0]["MinID"].ToString() + " AND " + dtRange2.Rows[0]["MaxID"].ToString();
+                    sql = "SELECT IFNULL(MAX(" + tableField + ")," + dtRange.Rows[0]["MinID"].ToString() + ") AS Curr" + tableField + " FROM " +
+                       tableName + " WHERE " + tableField + " BETWEEN " + dtRange.Rows[0]["MinID"].ToString() + " AND " + dtRange.Rows[0]["MaxID"].ToString();
                 }
                 else
                 {
